@@ -51,10 +51,11 @@ namespace NLMConfig
         static void SaveSettings(Network[] nets, int[] nums) {
             RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             // check if key exists
-            RegistryKey key = root.OpenSubKey(RegKey, true);
+            RegistryKey key;
+            try { key = root.OpenSubKey(RegKey, true); } catch (Exception) { key = null; }
             if (key == null) {
                 // try creating key
-                key = root.CreateSubKey(RegKey);
+                try { key = root.CreateSubKey(RegKey); } catch (Exception) { key = null; }
                 if (key == null) {
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("Failed to open registry key {0} for writing, do you have privileges for it?", RegKey);

@@ -11,9 +11,11 @@ namespace NLMConfig.Tests
         // each test keeps the local machine's registry in a folder of its own
         private readonly string registry = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
-        // runs NLMConfig.exe under mono as a user does, types the line, returns what it prints
-        private string Run(string line) {
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NLMConfig.exe") + "\"") {
+        // runs NLMConfig.exe under mono as a user does, types the line, returns what it prints;
+        // a user without administrator rights is the user nobody (the tests run as root)
+        private string Run(string line, bool admin = true) {
+            String mono = "mono \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NLMConfig.exe") + "\"";
+            var info = new ProcessStartInfo("setpriv", (admin ? "" : "--reuid=nobody --regid=nogroup --clear-groups ") + mono) {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
             };
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
@@ -57,6 +59,7 @@ namespace NLMConfig.Tests
         public void RejectsInvalidNumberAndNumberPastTheList() {
             String invalid = Run("1 x");
             Assert.EndsWith("Invalid number.\n", invalid);
+            Assert.Contains("Failed to open registry key Software\\NetLocationMonitor for writing", Run("1", false));
             // the next run finds nothing saved, and is given the number after the last connection
             String output = Run((Regex.Matches(invalid, @"\n\d+: ").Count + 1).ToString());
             Assert.Contains("No settings found in registry.", output);
