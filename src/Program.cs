@@ -107,7 +107,7 @@ namespace NLMConfig
                 int[] nums;
                 try {
                     var split = line.Trim().Split(new char[] { ' ', '\t', ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    nums = split.Select((string str, int idx) => Int32.Parse(str)).ToArray();
+                    nums = split.Select(str => Int32.Parse(str)).ToArray();
                 } catch (Exception) {
                     Console.ForegroundColor = ConsoleColor.Red; Console.WriteLine("Invalid number."); return;
                 }
